@@ -42,7 +42,7 @@ namespace WatchDirectory
         /// This is the parent of the roaming AppData folder, so both Local and Roaming are
         /// excluded.
         /// </summary>
-        static string appData = Directory.GetParent(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)).FullName;
+        static string appData = Directory.GetParent(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify)).FullName;
         static string winDIR = Environment.GetFolderPath(Environment.SpecialFolder.Windows).ToLower();
         static string internetCacheDIR = Environment.GetFolderPath(Environment.SpecialFolder.InternetCache);
         static string programFiles = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
@@ -333,10 +333,11 @@ namespace WatchDirectory
         public static bool isExcludedDir(string dir)
         {
             // The Windows folder and the recycle bin are compared in lower case. The other
-            // prefixes are compared with the case kept from the special-folder paths.
-            if (dir.StartsWith(appData) || dir.ToLower().StartsWith(winDIR) || 
+            // prefixes are compared with the case kept from the special-folder paths. A special
+            // folder that the system does not have reads as "" and excludes nothing.
+            if (dir.StartsWith(appData) || (winDIR != "" && dir.ToLower().StartsWith(winDIR)) || 
                 dir.StartsWith(tmpDIR) || dir.ToLower().Contains(recycleBinDIR) ||
-                dir.StartsWith(internetCacheDIR) || dir.StartsWith(programFiles)) 
+                (internetCacheDIR != "" && dir.StartsWith(internetCacheDIR)) || (programFiles != "" && dir.StartsWith(programFiles))) 
                     return true;
             return false;
         }
