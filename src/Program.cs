@@ -228,7 +228,7 @@ namespace WatchDirectory
                                         // slice is Substring(7, 12 - 7), which gives "a.odt".
                                         int index = 7;
                                         int longitud = (fichModInfo.Name.LastIndexOf("#") - index);
-                                        muestraSalida(new FileInfo(fichModInfo.DirectoryName + "\\" + fichModInfo.Name.Substring(index, longitud)));
+                                        muestraSalida(new FileInfo(fichModInfo.DirectoryName + Path.DirectorySeparatorChar + fichModInfo.Name.Substring(index, longitud)));
                                     }
                                     catch (Exception) { }
                                 }
@@ -459,12 +459,12 @@ namespace WatchDirectory
                 // ("report1.docx" becomes "~$eport1.docx"). Longer bases drop the first two
                 // ("informe1.docx" becomes "~$forme1.docx").
                 string nombreFichParcial = file.Name.Substring(0, file.Name.LastIndexOf("."));
-                if (nombreFichParcial.Length < 7) { nombreFichParcial = file.DirectoryName + @"\" + "~$" + file.Name; }
-                if (nombreFichParcial.Length == 7) { nombreFichParcial = file.DirectoryName + @"\" + "~$" + file.Name.Substring(1); }
-                else if (nombreFichParcial.Length > 7) { nombreFichParcial = file.DirectoryName + @"\" + "~$" + file.Name.Substring(2); }
+                if (nombreFichParcial.Length < 7) { nombreFichParcial = file.DirectoryName + Path.DirectorySeparatorChar + "~$" + file.Name; }
+                if (nombreFichParcial.Length == 7) { nombreFichParcial = file.DirectoryName + Path.DirectorySeparatorChar + "~$" + file.Name.Substring(1); }
+                else if (nombreFichParcial.Length > 7) { nombreFichParcial = file.DirectoryName + Path.DirectorySeparatorChar + "~$" + file.Name.Substring(2); }
                 // The full-name variant, "~$" plus the whole name, is also tried, because
                 // isFicheroTemporalOfficeCreadoyBloqueado checks both names.
-                string nombreFichCompleto = file.DirectoryName + @"\" + "~$" + file.Name;
+                string nombreFichCompleto = file.DirectoryName + Path.DirectorySeparatorChar + "~$" + file.Name;
 
                 // If a tracked owner file still exists, the document is treated as open. The
                 // document path is stored against the owner file, so deleting the owner file later
@@ -478,7 +478,7 @@ namespace WatchDirectory
             }
             else if (openOfficeExtension.Any(tipofichero.Equals))
             {
-                if (File.Exists(file.DirectoryName + @"\" + ".~lock." + file.Name + "#"))
+                if (File.Exists(file.DirectoryName + Path.DirectorySeparatorChar + ".~lock." + file.Name + "#"))
                     return true;
             }
             

@@ -84,6 +84,38 @@ namespace WatchDirectory.Tests
         }
 
         [Fact]
+        public void DocumentIsHeldUntilItsOwnerFileIsDeleted()
+        {
+            using var raiz = new Raiz();
+            using var programa = new ProgramaEnMarcha(raiz.Tmp, raiz.Config, raiz.Vigilada, "false", "mo", "remove");
+            programa.EsperaLinea(Preparado);
+
+            // "informe1" drops its first two characters in the owner file's name; "a" keeps them all.
+            foreach (var (propietario, nombre, marca) in new[] { ("~$forme1.docx", "informe1.docx", "m1.rtf"), ("~$a.xlsx", "a.xlsx", "m2.rtf") })
+            {
+                string fichPropietario = raiz.Fichero(propietario, 100);
+                string documento = Path.Combine(raiz.Vigilada, nombre);
+                File.Move(raiz.Fichero("doc.tmp", 1000), documento);
+                Assert.Empty(programa.EsperaLinea(raiz.Fichero(marca, 1000)));
+                File.Delete(fichPropietario);
+                Assert.Empty(programa.EsperaLinea(documento));
+            }
+        }
+
+        [Fact]
+        public void DeletedOpenOfficeLockFilePrintsItsDocument()
+        {
+            using var raiz = new Raiz();
+            string documento = raiz.Fichero("hoja.ods", 1000);
+            string bloqueo = raiz.Fichero(".~lock.hoja.ods#", 100);
+            using var programa = new ProgramaEnMarcha(raiz.Tmp, raiz.Config, raiz.Vigilada, "false", "oo", "remove");
+            programa.EsperaLinea(Preparado);
+
+            File.Delete(bloqueo);
+            Assert.Empty(programa.EsperaLinea(documento));
+        }
+
+        [Fact]
         public void HeldCompanionFileEndsTheProgramOnceReleased()
         {
             using var raiz = new Raiz();
