@@ -74,9 +74,10 @@ namespace WatchDirectory.Tests
             programa.EsperaLinea(Preparado);
 
             string documento = Path.Combine(raiz.Vigilada, "x.doc");
-            using (var abierto = new FileStream(raiz.Fichero("x.tmp", 1000), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            string temporal = raiz.Fichero("x.tmp", 1000);
+            using (var abierto = new FileStream(temporal, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
             {
-                File.Move(Path.Combine(raiz.Vigilada, "x.tmp"), documento);
+                File.Move(temporal, documento);
                 Assert.Empty(programa.EsperaLinea(raiz.Fichero("last.pdf", 1000)));
             }
             Assert.Empty(programa.EsperaLinea(documento));

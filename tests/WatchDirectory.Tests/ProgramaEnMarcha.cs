@@ -40,7 +40,8 @@ namespace WatchDirectory.Tests
         public List<string> EsperaLinea(string esperada)
         {
             var anteriores = new List<string>();
-            while (lineas.TryTake(out string linea, Espera))
+            string linea;
+            while ((linea = Siguiente()) != null)
             {
                 if (linea == esperada)
                     return anteriores;
