@@ -52,7 +52,7 @@ namespace WatchDirectory
         static DateTime anterior = DateTime.Now;
 
         static private Dictionary<string, string> ficherosAbiertosOffice2016 = new Dictionary<string, string>();
-        static private Dictionary<string, string> ficherosAbiertosOffice97 = new Dictionary<string, string>();
+        static private ConcurrentDictionary<string, string> ficherosAbiertosOffice97 = new ConcurrentDictionary<string, string>();
 
         static BlockingCollection<string> processCollection = new BlockingCollection<string>();
 
@@ -386,8 +386,10 @@ namespace WatchDirectory
             try
             {
                 // The dictionary key prevents a second timer for a file that is already being
-                // polled. A duplicate Add throws, and the method returns.
-                ficherosAbiertosOffice97.Add(file.FullName, file.FullName);
+                // polled. A duplicate key makes TryAdd fail, and the method returns. The timers
+                // read the dictionary from pool threads, so it is a concurrent one.
+                if (!ficherosAbiertosOffice97.TryAdd(file.FullName, file.FullName))
+                    return;
             }
             catch (ArgumentException)
             {
@@ -401,7 +403,7 @@ namespace WatchDirectory
             aTimer.Enabled = true;
 
             // The Elapsed lambda captures the timer and stops it itself. The timer is closed
-            // either when the file unlocks or when its entry is gone.
+            // when the file unlocks, when its entry is gone or when the file is gone.
             GC.KeepAlive(aTimer);
         }
         private static void HandleTimerElapsed(Object sender, ElapsedEventArgs e, FileInfo file, System.Timers.Timer aTimer)
@@ -409,15 +411,17 @@ namespace WatchDirectory
             String nombreFichero = "";
             if (!IsFileLockedSimple(file) && ficherosAbiertosOffice97.TryGetValue(file.FullName, out nombreFichero) && file.Exists)
             {
-                ficherosAbiertosOffice97.Remove(file.FullName);
+                ficherosAbiertosOffice97.TryRemove(file.FullName, out nombreFichero);
                 aTimer.Stop();
                 aTimer.Close();
                 muestraSalida(file);
                 return;
             }
-            // If another path removed the entry, polling stops without emitting.
-            if (!ficherosAbiertosOffice97.TryGetValue(file.FullName, out nombreFichero))
+            // If another path removed the entry, or the file is gone, polling stops without
+            // emitting.
+            if (!ficherosAbiertosOffice97.TryGetValue(file.FullName, out nombreFichero) || !File.Exists(file.FullName))
             {
+                ficherosAbiertosOffice97.TryRemove(file.FullName, out nombreFichero);
                 aTimer.Stop();
                 aTimer.Close();
             }
