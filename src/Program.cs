@@ -136,9 +136,8 @@ namespace WatchDirectory
             do
             {
                 int i = Console.Read();
-                // 113 is the character code of 'q'. Any other input is ignored and the loop keeps
-                // reading.
-                if (i == 113)
+                // Any other input than 'q' is ignored and the loop keeps reading.
+                if (i == 'q')
                 {
                     Console.WriteLine("ParandoMonitorizacion:::: " + args[1]);
                     watcher.Dispose();
